@@ -78,6 +78,8 @@ internal static class MessageBox
             if (File.Exists(logoPath)) logo.Image = Image.FromFile(logoPath);
         }
         catch { }
+        // Disposing the form does not dispose the image, so it is released with the form.
+        form.Disposed += (s, e) => logo.Image?.Dispose();
         header.Controls.Add(logo);
         var titleLabel = new Label { Text = string.IsNullOrWhiteSpace(caption) ? "RALRANOR Teklif Pro" : caption, ForeColor = Color.White, Font = new Font("Segoe UI", 12F, FontStyle.Bold), AutoEllipsis = true, Location = new Point(68, 15), Size = new Size(420, 30) };
         header.Controls.Add(titleLabel);
