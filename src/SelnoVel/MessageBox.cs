@@ -117,10 +117,8 @@ internal static class MessageBox
         // Buttons are laid out right to left from x=506, so the last entry in each array ends up
         // rightmost. For OK alone, "Tamam" gives max(104, 5*9+28) = 104, so left = 506 - 114 =
         // 392.
-        foreach (var spec in specs.Reverse())
+        foreach (var (labelText, result) in specs.Reverse())
         {
-            var labelText = spec.Item1;
-            var result = spec.Item2;
             // Estimates about 9 px per character with a 104 px minimum. "Yeniden Dene" gives
             // 12*9+28 = 136.
             int w = Math.Max(104, labelText.Length * 9 + 28);
